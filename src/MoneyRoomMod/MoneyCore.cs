@@ -11,6 +11,8 @@ using UnityEngine;
 using WoodKit;
 using static WoodKit.Placement;
 
+[assembly: MelonInfo(typeof(MoneyRoomMod.MoneyCore), "Money Room", "1.0.0", "ElleFen")]
+
 namespace MoneyRoomMod;
 
 /// <summary>The money room: a cash counter, a money pallet and a money shelf for cash bricks worth $10,000 each. Stacked
