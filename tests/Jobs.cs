@@ -106,7 +106,7 @@ public class Jobs
         Assert.Contains("sound: MR_Thud", o);
         Assert.Contains("placed Money Pallet at (2, 0.05, 2), 5 bricks", o);
         Assert.Equal((1u, 4), (Has("mr_brick"), Stacks.TotalBricks));
-        Run("give mr_brick 29", "give mr_shelf 1", "hold mr_shelf", "at 0 0 3", "look 0 1.5 6", "Mouse0", "hold -", "E", "E");
+        Run("give mr_brick 29", "give mr_shelf 1", "hold mr_shelf", "at 0 0 3", "look 0 1.5 6", "Mouse0", "hold -", "E");
         Assert.Equal((6u, 28), (Has("mr_brick"), Stacks.TotalBricks));
         Assert.Contains("Take the bricks off the Money Shelf first.", Run("+Mouse1 wait 1.1"));
         Assert.Equal(2, Placement.All.Count);
@@ -135,8 +135,8 @@ public class Jobs
         Assert.Equal((150000f, 0u), (Money.cashBalance, Has("mr_counter")));
         Run("Alpha9");
         Assert.All(["mr_counter", "mr_pallet", "mr_shelf", "mr_brick"], id => Assert.Equal(1u, Has(id)));
-        Run([.. Pallet, "at 0 0 12", "hold mr_pallet", "look 0 0 14", "Mouse0", "at 0 0 0", "+LeftControl Alpha0"]);
-        Assert.Equal((2, 120), (Placement.All.Count, Stacks.TotalBricks));
+        Run([.. Pallet, "at 0 0 12", "hold mr_pallet", "look 0 0 14", "Mouse0", "at 0 0 0", "+LeftControl Alpha0", "look 2 0.2 2", "E"]);
+        Assert.Equal((2, 120, 1u), (Placement.All.Count, Stacks.TotalBricks, Has("mr_brick")));
     }
 
     [Fact]

@@ -44,9 +44,8 @@ public static class Host
         }
         TreeCut.Update();
         _hint = Placement.Step();
-        var inv = PlayerSingleton<PlayerInventory>.Instance;
         if (FortifyApi.DevKeys && FortifyApi.KeyDown(Kit.DevGiveKey) && !FortifyApi.KeyHeld(KeyCode.LeftControl) && !FortifyApi.KeyHeld(KeyCode.RightControl))
-            foreach (var s in Catalog.Items) inv?.AddItemToInventory(Registry.GetItem<ItemDefinition>(s.Id).GetDefaultInstance(1));
+            foreach (var s in Catalog.Items) PlayerSingleton<PlayerInventory>.Instance?.AddItemToInventory(Registry.GetItem<ItemDefinition>(s.Id).GetDefaultInstance(1));
         return true;
     }
 
