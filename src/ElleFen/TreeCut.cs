@@ -16,16 +16,16 @@ internal static class TreeCut
     /// Circles in the XZ plane, one per key; adding with an existing key replaces that key's
     /// circle.
     /// </summary>
-    private static readonly System.Collections.Generic.Dictionary<string, (UnityEngine.Vector3 centre, float radius)> Clearings = new();
+    private static readonly Dictionary<string, (Vector3 centre, float radius)> Clearings = new();
     // Per position texture: the texture, its untouched data and the number of tree rows in it.
-    private static readonly System.Collections.Generic.Dictionary<int, (UnityEngine.Texture2D tex, byte[] original, int rows)> Textures = new();
-    private static readonly System.Collections.Generic.List<UnityEngine.GameObject> Trunks = new();
+    private static readonly Dictionary<int, (Texture2D tex, byte[] original, int rows)> Textures = new();
+    private static readonly List<GameObject> Trunks = new();
     private static bool _dirty;
 
     /// <summary>
     /// A null key is ignored. Nothing changes on screen until the next Update applies it.
     /// </summary>
-    public static void Add(string key, UnityEngine.Vector3 centre, float radius)
+    public static void Add(string key, Vector3 centre, float radius)
     {
         if (key == null) return;
         Clearings[key] = (centre, radius);
