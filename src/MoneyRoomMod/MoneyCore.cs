@@ -70,13 +70,13 @@ public sealed class MoneyCore : MelonMod
                 Kind = PlaceKind.Ground, Price = 400f, RotateStep = 90f, StackLimit = 4,
                 IconColor = new Color(0.33f, 0.21f, 0.1f),
                 BuildModel = MoneyModels.Pallet, FitLift = 0.05f,
-                Description = $"A wooden pallet for your cash bricks. It holds {120} ($1,200,000), stacked five layers high. Press E to stack the bricks you're carrying, R to take one back."
+                Description = "A wooden pallet for your cash bricks. It holds 120 ($1,200,000), stacked five layers high. Press E to stack the bricks you're carrying, R to take one back."
             });
             Catalog.Add(new ItemSpec { Id = ShelfId, Name = "Money Shelf",
                 Kind = PlaceKind.Wall, Price = 300f, RotateStep = 0f, StackLimit = 4,
                 IconColor = new Color(0.5f, 0.52f, 0.54f),
                 BuildModel = MoneyModels.Shelf,
-                Description = $"Three steel shelves for the wall that hold {24} cash bricks ($240,000) on show. Press E to stack your bricks, R to take one back."
+                Description = "Three steel shelves for the wall that hold 24 cash bricks ($240,000) on show. Press E to stack your bricks, R to take one back."
             });
             // Never sold in shops. Its price is its cash value.
             Catalog.Add(new ItemSpec { Id = BrickId, Name = "Cash Brick",
@@ -139,8 +139,8 @@ public sealed class MoneyCore : MelonMod
                     {
                         try { S1API.Money.Money.ChangeCashBalance(100000f, true, true); Kit.Log?.Msg("Dev: $100,000 cash."); } catch { }
                     }
-                    if (FortifyApi.KeyDown(KeyCode.Alpha0) && Il2CppScheduleOne.PlayerScripts.Player.Local != null)
-                        Stacks.DevFill(Il2CppScheduleOne.PlayerScripts.Player.Local.transform.position);
+                    if (FortifyApi.KeyDown(KeyCode.Alpha0) && Player.Local != null)
+                        Stacks.DevFill(Player.Local.transform.position);
                 }
             }
         }
@@ -180,8 +180,8 @@ public sealed class MoneyCore : MelonMod
             if (_netCb == null) _netCb = DelegateSupport.ConvertDelegate<Il2CppSystem.Action<MoneyManager.FloatContainer>>(
                 new Action<MoneyManager.FloatContainer>(c => { try { c?.ChangeValue(Stacks.TotalBricks * BrickValue); } catch { } }));
             // Combined with any existing listeners, not replacing them.
-            net.onNetworthCalculation = (Il2CppSystem.Delegate)net.onNetworthCalculation == null ? _netCb
-                : Il2CppSystem.Delegate.Combine((Il2CppSystem.Delegate)net.onNetworthCalculation, _netCb).Cast<Il2CppSystem.Action<MoneyManager.FloatContainer>>();
+            net.onNetworthCalculation = net.onNetworthCalculation == null ? _netCb
+                : Il2CppSystem.Delegate.Combine(net.onNetworthCalculation, _netCb).Cast<Il2CppSystem.Action<MoneyManager.FloatContainer>>();
         }
         catch (Exception e) { _hooked = true; Kit.Log?.Warning("Money Room: net worth (" + e.Message + ")."); } // one try, not every frame
     }
