@@ -83,9 +83,9 @@ internal static class Counter
         var inv = PlayerSingleton<PlayerInventory>.Instance;
         uint held = 0;
         // A failed read counts as no bricks, which hides the R prompt.
-        try { held = (uint)(inv != null ? (int)inv.GetAmountOfItem(MoneyCore.BrickId) : 0); } catch { }
+        try { held = inv != null ? inv.GetAmountOfItem(MoneyCore.BrickId) : 0; } catch { }
         float cash = Cash;
-        int cashed = Stacks.TotalBricks;
+        int stacked = Stacks.TotalBricks;
 
         var prompts = new List<string>();
         if (cash >= MoneyCore.BrickValue) prompts.Add($"[{FortifyApi.UseKey}] Count $10,000 into a brick");
@@ -93,8 +93,8 @@ internal static class Counter
         if (held > 0) prompts.Add("[R] Break a brick into cash");
         prompts.Add("(Shift: as many as you can)");
 
-        string pallet = cashed > 0 ? ", " + Stacks.Money(cashed) + " stacked in your money room" : "";
-        hint = $"Cash Counter: ${cash:N0} cash on you, {held} brick{(held == 1 ? "" : "s")}{pallet}" +
+        string room = stacked > 0 ? ", " + Stacks.Money(stacked) + " stacked in your money room" : "";
+        hint = $"Cash Counter: ${cash:N0} cash on you, {held} brick{(held == 1 ? "" : "s")}{room}" +
                $"    {string.Join("    ", prompts)}" +
                "    [Hold Right Click] Pick up";
 
@@ -139,7 +139,7 @@ internal static class Counter
         {
             // Bricks go first; if that throws, no cash is paid.
             inv.RemoveAmountOfItem(MoneyCore.BrickId, (uint)n);
-            S1API.Money.Money.ChangeCashBalance(n * (float)MoneyCore.BrickValue, true, true);
+            S1API.Money.Money.ChangeCashBalance(n * MoneyCore.BrickValue, true, true);
         }
         catch (Exception e) { Kit.Log?.Warning("Money Room: couldn't break the brick (" + e.Message + ")."); return; }
         Busy(m, n);
